@@ -1,0 +1,25 @@
+using UnityEngine;
+
+/// <summary>
+/// Sets the animator's "In" flag while any collider is inside this trigger.
+/// </summary>
+public class CrosshairsTarget : MonoBehaviour
+{
+    private const string buttonInParam = "In";
+    /// <summary>
+    /// The parameter hash is computed once and shared by every instance.
+    /// </summary>
+    static readonly int inHash = Animator.StringToHash(buttonInParam);
+
+    public Animator animator;
+    
+    private void OnTriggerEnter(Collider other)
+    {
+        animator.SetBool(inHash, true);
+    }
+
+    private void OnTriggerExit(Collider other)
+    {
+        animator.SetBool(inHash, false);
+    }
+}

@@ -1,0 +1,8 @@
+#nullable enable
+
+using UnityEngine;
+
+public class RendererGroup : MonoBehaviour
+{
+    public Renderer[] renderers = null!;
+}

@@ -1,0 +1,8 @@
+#nullable enable
+
+using UnityEngine;
+
+public class SharedAnimCurve : MonoBehaviour
+{
+    public AnimationCurve curve;
+}

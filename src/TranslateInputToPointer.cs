@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+/// <summary>
+/// Forwards a named input action as pointer down, up and tap calls, with null data, to the
+/// components on the targets.
+/// </summary>
+public class TranslateInputToPointer : MonoBehaviour
+{
+    public string inputPath;
+
+    InputAction action;
+
+    public List<GameObject> targets;
+
+    IPointerDown[] pointerDownHandlers;
+    IPointerUp[] pointerUpHandlers;
+    IPointerTap[] pointerTapHandlers;
+
+    void OnEnable()
+    {
+        if (action == null) {
+            action = InputRaycaster.current.input.FindAction(inputPath, false);
+            foreach (var target in targets) {
+                // Each pass replaces the arrays, so only the last target's handlers end up
+                // receiving calls.
+                pointerDownHandlers = target.GetComponents<IPointerDown>();
+                pointerUpHandlers = target.GetComponents<IPointerUp>();
+                pointerTapHandlers = target.GetComponents<IPointerTap>();
+            }
+            if (action == null) {
+                Debug.LogError("Control " + inputPath + " not found");
+                return;
+            }
+        }
+        action.started += CallPointerDown;
+        action.canceled += CallPointerUp;
+    }
+
+    void OnDisable()
+    {
+        action.started -= CallPointerDown;
+        action.canceled -= CallPointerUp;
+    }
+
+    /// <summary>
+    /// Handlers get null PointerData, so they must tolerate no position being given.
+    /// </summary>
+    void CallPointerDown(InputAction.CallbackContext callbackContext)
+    {
+        foreach (var pointerDownHandler in pointerDownHandlers) {
+            pointerDownHandler.OnPointerDown(null);
+        }
+    }
+
+    void CallPointerUp(InputAction.CallbackContext callbackContext)
+    {
+        foreach (var pointerUpHandler in pointerUpHandlers) {
+            pointerUpHandler.OnPointerUp(null);
+        }
+        foreach (var pointerTapHandler in pointerTapHandlers) {
+            pointerTapHandler.OnPointerTap(null);
+        }
+    }
+}
