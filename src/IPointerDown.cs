@@ -1,0 +1,9 @@
+#nullable enable
+
+/// <summary>
+/// Takes the press of a pointer.
+/// </summary>
+public interface IPointerDown : IInputReceiver
+{
+    void OnPointerDown(PointerData data);
+}

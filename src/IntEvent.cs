@@ -1,0 +1,9 @@
+#nullable enable
+
+using UnityEngine;
+
+[CreateAssetMenu]
+public class IntEvent : ValueEvent<int>
+{
+
+}

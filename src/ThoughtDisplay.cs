@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Where the camera rig shows the thought picked for the focused dialogue.
+/// </summary>
+public class ThoughtDisplay : MonoBehaviour
+{
+
+}
