@@ -78,10 +78,10 @@ public class ActionQueue : MonoBehaviour
 
     public void Wait(float seconds)
     {
-        // All Wait calls share one timer, so queueing a second wait resets the first.
-        waitTimer = seconds;
+        // The timer is set when this wait starts, so a wait queued behind it does not cut it short.
         AddToQueue(() =>
         {
+            waitTimer = seconds;
             Debug.Log($"Waiting for {seconds} seconds");
             Ticker.onUpdate += DoWait;
         },

@@ -16,7 +16,7 @@ public class AnchorToViewportPos : MonoBehaviour
     {
 
         var wsPoint = MainCamera.current.ViewportToWorldPoint(viewportAnchorPos);
-        worldOffsetToAnchor = wsPoint - transform.position;
+        worldOffsetToAnchor = transform.position - wsPoint;
     }
     void ResetPosition()
     {

@@ -128,14 +128,14 @@ public class Character : MonoBehaviour, ISaveable
     {
         // Holds the old position and is used below to work out the direction of travel.
         Vector3 dir = transform.position;
+        Vector3 newPos = newLocation.transform.position;
+        // Moving to the spot it already occupies does nothing: no event is raised and nothing saved.
+        if (newPos == transform.position) { return; }
+
         if (location) {
             location.RemoveOccupant(this);
         }
 
-        Vector3 newPos = newLocation.transform.position;
-        // Moving to the spot it already occupies returns early, leaving it removed from the old
-        // location, with no event raised and nothing saved.
-        if (newPos == transform.position) { return; }
         transform.position = newPos;
         
         if (Player.current && Player.current.character == this) {

@@ -482,7 +482,7 @@ public class DialogueDisplay : MonoBehaviour, IPointerTap, IInputReceiver, IDrag
         fadeTweenOverride.Set((value) => {
             float t = Mathf.Lerp(startOverride, alpha, value);
             SetFadeOverride(t);
-        }, defaultFadeSpeed, colorEasing.curve, 0, 1f);
+        }, time, colorEasing.curve, 0, 1f);
         
         // Elements turn on at once when fading in, but turn off only after a fade-out ends, so
         // they stay visible while the fade runs.
@@ -597,7 +597,7 @@ public class DialogueDisplay : MonoBehaviour, IPointerTap, IInputReceiver, IDrag
         // defaultFadeSpeed × 2 = 1 second.
         var extentsDistance = Vector2.Distance(initSize, targetSize);
 
-        var initIconPos = iconContainer.transform.position.y;
+        var initIconPos = iconContainer.transform.localPosition.y;
         sizeTween.Set((value) => {
             background.size = Vector2.Lerp(initSize, targetSize, value);
             iconContainer.transform.localPosition = new Vector3(0, Mathf.Lerp(initIconPos, iconContainerOffset + (targetSize.y - 1f) * 0.5f, value));

@@ -73,8 +73,7 @@ public class Environment : MonoBehaviour, ISaveable
         var saveData = JsonUtility.FromJson<SaveData>(json);
         for (int i = 0; i < saveData.alteredParamKeys.Length; i++)
         {
-            // Add throws if a key is already present, for example when Load runs a second time.
-            alteredAudioParams.Add(saveData.alteredParamKeys[i], saveData.alteredParamValues[i]);
+            alteredAudioParams[saveData.alteredParamKeys[i]] = saveData.alteredParamValues[i];
             mainMixer.SetFloat(saveData.alteredParamKeys[i], saveData.alteredParamValues[i]);
         }
     }

@@ -15,7 +15,7 @@ public class EventQueue : MonoBehaviour
     private EventWithCallback? currentTask;
     
     public int Count => queue.Count;
-    public void AddToQueue(Action performAction, Action? continueEvent = null)
+    public EventWithCallback AddToQueue(Action performAction, Action? continueEvent = null)
     {
         EventWithCallback task = new()
         {
@@ -34,6 +34,8 @@ public class EventQueue : MonoBehaviour
         {
             ContinueQueue();
         }
+
+        return task;
     }
 
     private void ContinueQueue()

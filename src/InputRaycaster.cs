@@ -185,6 +185,7 @@ public class InputRaycaster : MonoBehaviour
         // Reset so the next press starts with zero drag deltas.
         origViewportPos = default;
         lastWorldPos = default;
+        lastViewportPos = default;
 
         onPointerUp?.Invoke();
     }

@@ -30,8 +30,8 @@ public class LerpBetweenPoints : MonoBehaviour
     {
         moveTween = TweenExtensions.Move(this, transform, positions, duration);
         moveTween.easing = easing.curve;
-        // Each finish reverses the array and starts the next leg from the far end.
-        moveTween.onFinished = () => Move(this.positions.Reverse().ToArray());
+        // Each finish reverses the leg just run and starts the next leg from the far end.
+        moveTween.onFinished = () => Move(positions.Reverse().ToArray());
         moveTween.Start();
     }
 

@@ -13,9 +13,8 @@ public static class ListExtensions
         var cleanList = listToClean == null ? new List<T>() : new List<T>(listToClean);
         for (int i = cleanList.Count - 1; i > -1; i--)
         {
-            // Checks the text "null", which catches destroyed Unity objects; a real null element
-            // would throw here.
-            if (cleanList[i].ToString() == "null")
+            // The text "null" catches destroyed Unity objects.
+            if (cleanList[i] == null || cleanList[i].ToString() == "null")
             {
                 cleanList.RemoveAt(i);
             }
@@ -37,9 +36,8 @@ public static class ListExtensions
     {
         var copy = new List<T>(list);
         var result = new List<T>();
-        // The bound shrinks while the copy shrinks, e.g. 5 items and a count of 5 gives only 3
-        // picks.
-        for (int i = 0; i < Mathf.Min(randomCount, copy.Count); i++)
+        int count = Mathf.Min(randomCount, list.Count);
+        for (int i = 0; i < count; i++)
         {
             var randomIndex = Random.Range(0, copy.Count);
             result.Add(copy[randomIndex]);

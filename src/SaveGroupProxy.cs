@@ -113,6 +113,7 @@ public class SaveGroupProxy : MonoBehaviour
         // A saved inactive state is overridden by alwaysLoad or by the caller forcing the load.
         if ((data.active || alwaysLoad) | evenIfNotActiveByDefault)
         {
+            loading = true;
             StreamIn(alsoSave);
         }
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
@@ -22,13 +23,9 @@ public class TranslateInputToPointer : MonoBehaviour
     {
         if (action == null) {
             action = InputRaycaster.current.input.FindAction(inputPath, false);
-            foreach (var target in targets) {
-                // Each pass replaces the arrays, so only the last target's handlers end up
-                // receiving calls.
-                pointerDownHandlers = target.GetComponents<IPointerDown>();
-                pointerUpHandlers = target.GetComponents<IPointerUp>();
-                pointerTapHandlers = target.GetComponents<IPointerTap>();
-            }
+            pointerDownHandlers = targets.SelectMany(target => target.GetComponents<IPointerDown>()).ToArray();
+            pointerUpHandlers = targets.SelectMany(target => target.GetComponents<IPointerUp>()).ToArray();
+            pointerTapHandlers = targets.SelectMany(target => target.GetComponents<IPointerTap>()).ToArray();
             if (action == null) {
                 Debug.LogError("Control " + inputPath + " not found");
                 return;
