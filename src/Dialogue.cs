@@ -6,6 +6,9 @@ using UnityEngine;
 /// <summary>
 /// Runs an ink story and feeds its lines and thoughts to its display bubble.
 /// </summary>
+// Reads its story before the other scripts of a section wake, since a SaveGroup restores the player's
+// location as soon as it is enabled, and the location's arrival reveals dialogues.
+[DefaultExecutionOrder(-1)]
 public class Dialogue : MonoBehaviour
 {
     public TextAsset inkFile;

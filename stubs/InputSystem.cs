@@ -29,7 +29,16 @@ namespace UnityEngine.InputSystem
         public bool enabled => phase != InputActionPhase.Disabled;
         public bool inProgress => phase is InputActionPhase.Started or InputActionPhase.Performed;
 
-        public event Action<CallbackContext> started, performed, canceled;
+        Action<CallbackContext> onStarted, onPerformed, onCanceled;
+
+        // As in the package, adding a callback that is there already has no effect.
+        static void Add(ref Action<CallbackContext> callbacks, Action<CallbackContext> callback)
+        {
+            if (callbacks == null || Array.IndexOf(callbacks.GetInvocationList(), callback) < 0) callbacks += callback;
+        }
+        public event Action<CallbackContext> started { add => Add(ref onStarted, value); remove => onStarted -= value; }
+        public event Action<CallbackContext> performed { add => Add(ref onPerformed, value); remove => onPerformed -= value; }
+        public event Action<CallbackContext> canceled { add => Add(ref onCanceled, value); remove => onCanceled -= value; }
 
         public InputAction(string name = null, InputActionType type = default, string binding = null, string interactions = null)
         {
@@ -58,8 +67,8 @@ namespace UnityEngine.InputSystem
         {
             if (!enabled) return;
             value = pressValue ?? 1f;
-            Raise(started, InputActionPhase.Started);
-            Raise(performed, InputActionPhase.Performed);
+            Raise(onStarted, InputActionPhase.Started);
+            Raise(onPerformed, InputActionPhase.Performed);
         }
 
         /// <summary>The bound control is released: the action is canceled.</summary>
@@ -67,7 +76,7 @@ namespace UnityEngine.InputSystem
         {
             if (!inProgress) return;
             value = null;
-            Raise(canceled, InputActionPhase.Canceled);
+            Raise(onCanceled, InputActionPhase.Canceled);
             phase = InputActionPhase.Waiting;
         }
 
@@ -76,7 +85,7 @@ namespace UnityEngine.InputSystem
         {
             if (!enabled) return;
             value = performValue;
-            Raise(performed, InputActionPhase.Performed);
+            Raise(onPerformed, InputActionPhase.Performed);
             phase = InputActionPhase.Waiting;
         }
     }

@@ -42,6 +42,7 @@ namespace UnityEngine
     public class AnimationCurve
     {
         public Keyframe[] keys;
+        public AnimationCurve() : this(Array.Empty<Keyframe>()) { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
