@@ -70,6 +70,8 @@ namespace UnityEngine
             var destroying = toDestroy.ToList();
             toDestroy.Clear();
             foreach (Object obj in destroying) DestroyNow(obj);
+            // A frame takes real time, so that work on other threads (file writes) goes on beside the loop.
+            Thread.Sleep(1);
         }
 
         public static void Run(float seconds)
