@@ -17,6 +17,8 @@ public abstract class SceneTest : IDisposable
     {
         Application.persistentDataPath = Directory.CreateTempSubdirectory("game").FullName;
         Debug.logEnabled = false;
+        // Saves are written on the thread pool while the test holds its thread, as the engine's main thread does.
+        System.Threading.ThreadPool.SetMinThreads(8, 8);
         Play();
     }
 
