@@ -68,27 +68,27 @@ public class Location : MonoBehaviour
 
     public void OnPlayerArrived()
     {
-        foreach (Location linked in linkedLocations) {
-            if (linked.dialogue) {
-                linked.dialogue.Activate();
-            }
-        }
-
-        foreach (Character occupant in occupants) {
-            occupant.ActivateDialogues(true);
-        }
+        ActivateDialogues(true);
     }
 
     public void OnPlayerDeparted()
     {
+        ActivateDialogues(false);
+    }
+
+    /// <summary>
+    /// The dialogues the player sees from here: those of the linked locations and of the occupants.
+    /// </summary>
+    void ActivateDialogues(bool state)
+    {
         foreach (Location linked in linkedLocations) {
             if (linked.dialogue) {
-                linked.dialogue.Deactivate();
+                linked.dialogue.Activate(state);
             }
         }
 
         foreach (Character occupant in occupants) {
-            occupant.ActivateDialogues(false);
+            occupant.ActivateDialogues(state);
         }
     }
 }

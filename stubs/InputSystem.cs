@@ -104,7 +104,6 @@ namespace UnityEngine.InputSystem
         }
         public InputAction FindAction(string actionName) => actions.FirstOrDefault(action => string.Equals(action.name, actionName, StringComparison.OrdinalIgnoreCase));
         public void Enable() => actions.ForEach(action => action.Enable());
-        public void Disable() => actions.ForEach(action => action.Disable());
     }
 
     public class InputActionAsset : ScriptableObject
@@ -129,7 +128,6 @@ namespace UnityEngine.InputSystem
             return found;
         }
         public void Enable() => maps.ForEach(map => map.Enable());
-        public void Disable() => maps.ForEach(map => map.Disable());
     }
 
     public class Touchscreen

@@ -109,8 +109,6 @@ namespace UnityEngine.AddressableAssets
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
-
     class AsyncOperation<T>
     {
         internal bool valid = true, done;
@@ -133,10 +131,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal AsyncOperationHandle(AsyncOperation<T> operation) { this.operation = operation; }
 
         public bool IsValid() => operation is { valid: true };
-        public bool IsDone => operation is { done: true };
         public T Result => operation == null ? default : operation.result;
         public Exception OperationException => operation?.exception;
-        public AsyncOperationStatus Status => !IsDone ? AsyncOperationStatus.None : OperationException == null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
 
         /// <summary>Called when the operation completes, or at once when it has completed already.</summary>
         public event Action<AsyncOperationHandle<T>> Completed
@@ -155,15 +151,14 @@ namespace Unity.Collections
 {
     public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
 
-    public struct NativeList<T> : IDisposable where T : unmanaged
+    public struct NativeList<T> where T : unmanaged
     {
-        List<T> items;
+        readonly List<T> items;
         public NativeList(Allocator allocator) { items = new List<T>(); }
         public int Length => items.Count;
         public T this[int index] { get => items[index]; set => items[index] = value; }
         public void Add(in T value) => items.Add(value);
         public void RemoveAt(int index) => items.RemoveAt(index);
-        public void Dispose() => items = null;
     }
 
     public static class NativeArrayExtensions

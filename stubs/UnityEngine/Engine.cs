@@ -14,7 +14,7 @@ namespace UnityEngine
     public static class Engine
     {
         public static float frameTime = 1 / 60f;
-        public static int frameCount { get; private set; }
+        static int frameCount;
         internal static readonly List<GameObject> objects = new();
         /// <summary>Awoken components, in execution order.</summary>
         internal static readonly List<Component> awake = new();

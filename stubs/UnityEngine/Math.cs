@@ -47,7 +47,6 @@ namespace UnityEngine
         public static Vector3 left => new(-1, 0, 0);
         public static Vector3 right => new(1, 0, 0);
         public static Vector3 forward => new(0, 0, 1);
-        public static Vector3 back => new(0, 0, -1);
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => MathF.Sqrt(sqrMagnitude);
         public Vector3 normalized => Normalize(this);
@@ -199,7 +198,6 @@ namespace UnityEngine
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new(1, 1, 1);
-        public static Color black => new(0, 0, 0);
         public static Color blue => new(0, 0, 1);
         public static Color clear => new(0, 0, 0, 0);
         public static Color Lerp(Color x, Color y, float t)

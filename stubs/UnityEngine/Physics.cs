@@ -111,7 +111,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public float distance;
         public Collider collider;
         public Rigidbody rigidbody => collider.attachedRigidbody;
     }
@@ -130,7 +129,7 @@ namespace UnityEngine
             {
                 if (collider.Raycast(ray, out float distance) && distance <= maxDistance)
                 {
-                    hits.Add(new RaycastHit { point = ray.GetPoint(distance), distance = distance, collider = collider });
+                    hits.Add(new RaycastHit { point = ray.GetPoint(distance), collider = collider });
                 }
             }
             return hits.ToArray();
