@@ -129,7 +129,16 @@ namespace UnityEngine
             }
         }
 
-        static int ExecutionOrder(Component component) => component.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
+        static readonly Dictionary<Type, int> executionOrders = new();
+        static int ExecutionOrder(Component component)
+        {
+            Type type = component.GetType();
+            if (!executionOrders.TryGetValue(type, out int order))
+            {
+                executionOrders[type] = order = type.GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
+            }
+            return order;
+        }
 
         internal static void Awaken(List<Component> components)
         {
@@ -198,13 +207,7 @@ namespace UnityEngine
             }
             if (gameObject.live) gameObject.SetActive(false);
             foreach (Transform child in gameObject.transform.children.ToList()) DestroyNow(child.gameObject);
-            foreach (Component part in gameObject.components.ToList())
-            {
-                if (part.awoken) Send(part, "OnDestroy");
-                (part as MonoBehaviour)?.StopAllCoroutines();
-                awake.Remove(part);
-                part.destroyed = true;
-            }
+            foreach (Component part in gameObject.components.ToList()) DestroyNow(part);
             gameObject.transform.parent?.children.Remove(gameObject.transform);
             objects.Remove(gameObject);
             gameObject.destroyed = true;
