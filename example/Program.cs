@@ -37,6 +37,10 @@ public static class Program
             {
                 Console.WriteLine($"Could not read the numbers in '{line}'.");
             }
+            catch (TargetInvocationException exception)
+            {
+                Console.WriteLine($"'{line}' threw: {exception.InnerException?.Message}");
+            }
         }
         Engine.Quit();
     }
