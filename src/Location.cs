@@ -54,6 +54,8 @@ public class Location : MonoBehaviour
         if (Player.current && Player.current.character == character) {
             OnPlayerArrived();
             playerInitLocDependency.Raise();
+        } else if (Player.current && occupants.Contains(Player.current.character)) {
+            character.ActivateDialogues(true);
         }
     }
 
@@ -63,6 +65,8 @@ public class Location : MonoBehaviour
 
         if (Player.current && Player.current.character == character) {
             OnPlayerDeparted();
+        } else if (Player.current && occupants.Contains(Player.current.character)) {
+            character.ActivateDialogues(false);
         }
     }
 

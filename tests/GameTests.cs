@@ -70,7 +70,7 @@ public class GameTests : SceneTest
     }
 
     [Fact]
-    public void AFollowerOfThePlayersCharacterMovesOnceTheCameraStops()
+    public void AFollowerOfThePlayersCharacterMovesOnceTheCameraStopsAndIsShownThere()
     {
         Character ava = Person("ava"), ben = Person("ben");
         Location square = Find<Location>("Square"), tower = Find<Location>("Tower");
@@ -87,6 +87,11 @@ public class GameTests : SceneTest
         Vector3 offset = ben.dialogues[0].transform.position - tower.transform.position;
         Assert.Equal(7, offset.y, 3);
         Assert.Equal(5, new Vector2(offset.x, offset.z).magnitude, 3);
+        Assert.Contains("Ben Dialogue", VisibleBubbles());
+
+        ben.MoveTo(Find<Location>("Well"));
+        Engine.Run(0.3f);
+        Assert.DoesNotContain("Ben Dialogue", VisibleBubbles());
     }
 
     [Fact]
