@@ -133,7 +133,7 @@ public static class Program
     static GameObject Find(GameScene scene, string name) =>
         scene.root.GetComponentsInChildren<Transform>().Select(t => t.gameObject).FirstOrDefault(o => o.name == name);
 
-    /// <summary>The camera, the focused bubble, and each visible bubble's text and screen position.</summary>
+    /// <summary>The camera, the focused bubble, each visible bubble's text and screen position, and each sound playing.</summary>
     public static string Show(GameScene scene)
     {
         Camera camera = scene.cameraRig.mainCam;
@@ -148,7 +148,7 @@ public static class Program
         lines.Add($"focused: {(scene.cameraRig.focusedDisplay ? scene.cameraRig.focusedDisplay.name : "none")}");
         foreach (DialogueDisplay display in scene.root.GetComponentsInChildren<DialogueDisplay>().Where(d => d.visible))
         {
-            Vector3 screen = camera.WorldToScreenPoint(display.transform.position);
+            Vector3 screen = camera.WorldToScreenPoint(display.appearance.position);
             string where = screen.z > 0 ? $"at ({screen.x:F0}, {screen.y:F0})" : "behind the camera";
             if (display.dirArrow.gameObject.activeSelf)
             {
@@ -156,6 +156,10 @@ public static class Program
                 where += $", off screen: arrow at ({arrow.x:F0}, {arrow.y:F0})";
             }
             lines.Add($"  {display.name}: \"{display.label.text}\" {where}");
+        }
+        foreach (AudioSource source in scene.root.GetComponentsInChildren<AudioSource>().Where(source => source.isPlaying))
+        {
+            lines.Add($"  sound {source.name} through {(source.outputAudioMixerGroup ? source.outputAudioMixerGroup.name : "no group")} at volume {source.volume:F2}");
         }
         return string.Join("\n", lines);
     }
