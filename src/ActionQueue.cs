@@ -13,7 +13,7 @@ public class ActionQueue : MonoBehaviour
 {
     private readonly Queue<ActionWithCallback> queue = new();
 
-    public bool running => queue.Count > 0;
+    public bool running => currentTask != null;
 
     private ActionWithCallback? currentTask;
 
@@ -88,11 +88,13 @@ public class ActionQueue : MonoBehaviour
         () => waitTimer <= 0);
         // A separate task unsubscribes the countdown once the wait condition is met.
         AddToQueue(() => Ticker.onUpdate -= DoWait);
-    void DoWait() => waitTimer -= Time.deltaTime;
     }
+
+    void DoWait() => waitTimer -= Time.deltaTime;
 
     public void Cancel()
     {
+        Ticker.onUpdate -= DoWait;
         CompleteQueue();
         queue.Clear();
     }

@@ -21,18 +21,24 @@ public class QueueTests : SceneTest
         Engine.Step();
         Assert.Equal(new[] { "a", "a done", "b" }, log);
         queue.AddToQueue(() => log.Add("c"), () => false);
+        Engine.Step();
+        Assert.True(queue.running);
         queue.AddToQueue(() => log.Add("d"));
         queue.Cancel();
         Engine.Run(0.5f);
         Assert.False(queue.running);
-        Assert.Equal(3, log.Count);
+        Assert.Equal(4, log.Count);
     }
 
-    // Guards a past fault: a second queued Wait reset the timer of the first.
+    // Guards past faults: a second queued Wait reset the timer of the first, and a cancelled
+    // Wait kept counting down beside the next one.
     [Fact]
-    public void TwoQueuedWaitsOfOneSecondTakeTwoSeconds()
+    public void TwoQueuedWaitsOfOneSecondTakeTwoSecondsAfterACancelledWait()
     {
         var queue = Add<ActionQueue>();
+        queue.Wait(5);
+        Engine.Step();
+        queue.Cancel();
         float start = Time.time, end = 0;
         queue.Wait(1);
         queue.Wait(1);
