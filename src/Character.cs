@@ -87,7 +87,7 @@ public class Character : MonoBehaviour, ISaveable
 
     void OnDisable ()
     {
-        if (!string.IsNullOrEmpty(identifier)) {
+        if (!string.IsNullOrEmpty(identifier) && list.GetValueOrDefault(identifier) == this) {
             list.Remove(identifier);
         }
 
@@ -159,10 +159,9 @@ public class Character : MonoBehaviour, ISaveable
                 if (dot < 0) {
                     dialogueDir = -dialogueDir;
                 }
-                // The y component is replaced outright, so the dialogue sits height above the
-                // location, e.g. a location at y 2 gives 2 + 1.4 + 2 * 5 = 13.4.
-                dialogueDir.y = newLocation.transform.position.y + height;
-                dialogue.transform.position = newLocation.transform.position + dialogueDir * followDist;
+                // The dialogue sits height above the location, e.g. a location at y 2 gives 2 + 1.4 = 3.4.
+                dialogueDir.y = 0;
+                dialogue.transform.position = newLocation.transform.position + dialogueDir * followDist + Vector3.up * height;
             }
         }
 
@@ -231,7 +230,7 @@ public class Character : MonoBehaviour, ISaveable
             yield return null;
         }
 
-        followingCharacter = characterToFollow;
+        Follow(characterToFollow);
 
         StartCoroutine(WaitAndJoinFollowingCharacter());
     }

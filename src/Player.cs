@@ -101,7 +101,7 @@ public class Player : MonoBehaviour, ISaveable
     {
         SaveData data = new()
         {
-            currentCharID = character.identifier
+            currentCharID = characterId
         };
 
         return JsonUtility.ToJson(data);

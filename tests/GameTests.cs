@@ -32,6 +32,8 @@ public class GameTests : SceneTest
         Assert.Equal("Tower", Person("ava").location.name);
         Assert.Equal("Tower", Person("ben").location.name);
         Assert.Same(Person("ava"), Person("ben").followingCharacter);
+        Person("ava").MoveTo(Find<Location>("Well"));
+        Assert.Equal("Well", Person("ben").location.name);
         Assert.Equal(0.9f, scene.cameraRig.mainCam.backgroundColor.r, 3);
         Assert.True(scene.mixer.GetFloat("musicVolume", out float volume) && volume == -20);
         Assert.True(scene.gameProxy.target && scene.menuProxy.target);
@@ -43,6 +45,9 @@ public class GameTests : SceneTest
         SaveGroup game = scene.gameProxy.target;
         game.SaveSync();
         Assert.Contains("\"currentCharID\":\"ava\"", File.ReadAllText(Player.current.path));
+        Player.current.SwitchCharacter("carl");
+        game.SaveSync();
+        Assert.Contains("\"currentCharID\":\"carl\"", File.ReadAllText(Player.current.path));
         game.ClearSaveData();
         Assert.False(File.Exists(Player.current.path));
         Assert.True(File.Exists(scene.gameProxy.savePath));
@@ -85,7 +90,7 @@ public class GameTests : SceneTest
         Assert.Same(tower, ben.location);
         Assert.True(scene.cameraRig.mainCam.transform.position == tower.transform.position);
         Vector3 offset = ben.dialogues[0].transform.position - tower.transform.position;
-        Assert.Equal(7, offset.y, 3);
+        Assert.Equal(1.4f, offset.y, 3);
         Assert.Equal(5, new Vector2(offset.x, offset.z).magnitude, 3);
         Assert.Contains("Ben Dialogue", VisibleBubbles());
 
