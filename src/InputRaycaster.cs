@@ -167,7 +167,8 @@ public class InputRaycaster : MonoBehaviour
         IPointerUp pointerUpTarget = null;
         PointerData data = CastRayAt(input.pointer.point.ReadValue<Vector2>(), ref pointerUpTarget, mask);
         // Scroll end takes precedence over drag end, which takes precedence over a plain
-        // pointer-up on whatever lies under the pointer now.
+        // pointer-up on whatever lies under the pointer now, unless that took the press and gets
+        // its pointer-up below.
         if (scrollingTarget != null) {
             scrollingTarget.OnFinishedScrolling();
             scrollingTarget = null;
@@ -176,7 +177,7 @@ public class InputRaycaster : MonoBehaviour
             draggingTarget.OnDragEnd(data);
             draggingTarget = null;
         }
-        else if (pointerUpTarget != null) {
+        else if (pointerUpTarget != null && pointerUpTarget != pointerDownTarget) {
             pointerUpTarget.OnPointerUp(data);
         }
 

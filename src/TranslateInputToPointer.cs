@@ -37,6 +37,9 @@ public class TranslateInputToPointer : MonoBehaviour
 
     void OnDisable()
     {
+        if (action == null) {
+            return;
+        }
         action.started -= CallPointerDown;
         action.canceled -= CallPointerUp;
     }

@@ -37,7 +37,7 @@ public class InputTests : SceneTest
     {
         Receiver disabled = Target("Disabled", 3, false), near = Target("Near", 5), far = Target("Far", 8);
         Command("tap 960 540");
-        Assert.Equal(new[] { "down", "up", "up", "tap" }, near.calls);
+        Assert.Equal(new[] { "down", "up", "tap" }, near.calls);
         Assert.Empty(far.calls);
         Assert.Empty(disabled.calls);
 
