@@ -125,12 +125,16 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         }
     }
 
+    public enum AsyncOperationStatus { None, Succeeded, Failed }
+
     public struct AsyncOperationHandle<T>
     {
         internal readonly AsyncOperation<T> operation;
         internal AsyncOperationHandle(AsyncOperation<T> operation) { this.operation = operation; }
 
         public bool IsValid() => operation is { valid: true };
+        public bool IsDone => operation is { done: true };
+        public AsyncOperationStatus Status => !IsDone ? AsyncOperationStatus.None : operation.exception == null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
         public T Result => operation == null ? default : operation.result;
         public Exception OperationException => operation?.exception;
 
