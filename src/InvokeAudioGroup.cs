@@ -14,7 +14,7 @@ public class InvokeAudioGroup : MonoBehaviour
     {
         if (handle.IsValid())
         {
-            OnFinishedLoading(handle);
+            handle.Completed += OnFinishedLoading;
             return;
         }
         handle = Addressables.LoadAssetAsync<GameObject>(reference);

@@ -13,7 +13,8 @@ public class InvokePersistentAudioGroup : MonoBehaviour
     float fadeDuration;
     void Invoke()
     {
-        if (audioGroup)
+        // A load under way fades in with the latest duration once it completes.
+        if (audioGroup || (handle.IsValid() && !handle.IsDone))
             return;
         handle = Addressables.LoadAssetAsync<GameObject>(reference);
         handle.Completed += OnFinishedLoading;
@@ -50,8 +51,7 @@ public class InvokePersistentAudioGroup : MonoBehaviour
     }
     void OnDestroy()
     {
-        // The handle is released only once an instance exists.
-        if (audioGroup)
+        if (handle.IsValid())
             Addressables.Release(handle);
     }
 }

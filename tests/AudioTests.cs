@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -73,11 +74,12 @@ public class AudioTests : SceneTest
     {
         var chimes = Find<InvokeAudioGroup>("Chimes");
         chimes.Invoke();
+        chimes.Invoke();
         Assert.Empty(chimes.GetComponentsInChildren<AudioGroup>());
         Engine.Step();
-        Assert.True(Assert.Single(chimes.GetComponentsInChildren<AudioGroup>()).source.isPlaying);
+        Assert.Equal(2, chimes.GetComponentsInChildren<AudioGroup>().Count(group => group.source.isPlaying));
         chimes.Invoke();
-        Assert.Equal(2, chimes.GetComponentsInChildren<AudioGroup>().Length);
+        Assert.Equal(3, chimes.GetComponentsInChildren<AudioGroup>().Length);
         Engine.Run(1.1f);
         Assert.Empty(chimes.GetComponentsInChildren<AudioGroup>());
     }
@@ -87,8 +89,9 @@ public class AudioTests : SceneTest
     {
         var ambience = Find<InvokePersistentAudioGroup>("Ambience");
         ambience.FadeIn(1);
+        ambience.FadeIn(1);
         Engine.Step();
-        AudioGroup group = ambience.audioGroup;
+        AudioGroup group = Assert.Single(ambience.GetComponentsInChildren<AudioGroup>());
         Assert.True(group.source.isPlaying);
         Engine.Run(1.1f);
         ambience.FadeIn(1);
