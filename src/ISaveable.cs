@@ -29,7 +29,8 @@ public interface ISaveable
     {
         File.Delete(path);
         Task task = File.WriteAllTextAsync(path, json, Encoding.ASCII);
-        await task;
+        // WhenAny does not rethrow, so a failed write reaches the log below.
+        await Task.WhenAny(task);
         if (task.Exception is { } exception)
         {
             Debug.LogError($"Async save task on save group {path} threw exception: {exception.Message}");

@@ -179,16 +179,17 @@ public class SaveGroupProxy : MonoBehaviour
         Addressables.ReleaseInstance(handle);
         if (alsoSave)
         {
-            Save();
+            SaveSync();
         }
         onFinishedStreamingOut?.Raise();
     }
 
     private void FinishedStreamingIn(AsyncOperationHandle<GameObject> handle)
     {
-        if (!handle.IsValid())
+        if (handle.Status == AsyncOperationStatus.Failed)
         {
             Debug.LogError("Could not load asset bundle with exception: " + handle.OperationException.Message);
+            return;
         }
 
         target = handle.Result.GetComponent<SaveGroup>();

@@ -52,5 +52,7 @@ public class SectionTests : SceneTest
         Engine.Step();
         Assert.False(scene.menuProxy.loading);
         Assert.True(scene.menuProxy.target);
+        scene.gameProxy.StreamOutSync();
+        Assert.Contains("\"active\":false", File.ReadAllText(scene.gameProxy.savePath));
     }
 }
