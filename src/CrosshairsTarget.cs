@@ -12,14 +12,16 @@ public class CrosshairsTarget : MonoBehaviour
     static readonly int inHash = Animator.StringToHash(buttonInParam);
 
     public Animator animator;
+
+    int collidersInside;
     
     private void OnTriggerEnter(Collider other)
     {
-        animator.SetBool(inHash, true);
+        animator.SetBool(inHash, ++collidersInside > 0);
     }
 
     private void OnTriggerExit(Collider other)
     {
-        animator.SetBool(inHash, false);
+        animator.SetBool(inHash, --collidersInside > 0);
     }
 }
