@@ -214,7 +214,7 @@ public class DialogueDisplay : MonoBehaviour, IPointerTap, IInputReceiver, IDrag
         // A display between the camera and the focused one (positive z but closer) is dimmed so it
         // does not cover the focused display.
         if (p2.z > 0 && p2.z < p1.z) {
-            FadeOverrideTo(dragMinYOnScreen, defaultFadeSpeed);
+            FadeOverrideTo(0.1f, defaultFadeSpeed);
         }
     }
 
@@ -275,7 +275,7 @@ public class DialogueDisplay : MonoBehaviour, IPointerTap, IInputReceiver, IDrag
             var curPos = appearance.localPosition;
             moveTween.Set((value) => {
                 appearance.localPosition = Vector3.LerpUnclamped(curPos, Vector3.zero, value);
-            }, 0.5f, resetMovement.curve, 0, 1f);
+            }, resetPosDuration, resetMovement.curve, 0, 1f);
 
             moveTween.Start();
         }
@@ -572,7 +572,7 @@ public class DialogueDisplay : MonoBehaviour, IPointerTap, IInputReceiver, IDrag
         label.text = dialogue.currentLine;
         // The width matches idealBackgroundSize.x. The frame wait lets TextMeshPro lay out the new
         // text before renderedHeight is read.
-        labelRect.sizeDelta = new Vector2(curWidth + 1, 1);
+        labelRect.sizeDelta = new Vector2(curWidth + paddingX * 2, 1);
         yield return null;
         SetDisplaySize();
     }
@@ -611,7 +611,7 @@ public class DialogueDisplay : MonoBehaviour, IPointerTap, IInputReceiver, IDrag
 
         labelRect.sizeDelta = new Vector2(labelRect.sizeDelta.x, targetSize.y);
 
-        inputCollider.size = new Vector3(targetSize.x, targetSize.y, dragMinYOnScreen);
+        inputCollider.size = new Vector3(targetSize.x, targetSize.y, 0.1f);
 
         if (focused) {
             CameraRig.current.FocusOnDialogue(this);
@@ -767,7 +767,7 @@ public class DialogueDisplay : MonoBehaviour, IPointerTap, IInputReceiver, IDrag
         screenSpaceExtents = (screenSpaceDR - screenSpaceUL) / transform.localScale.x;
     }
 
-    Vector2 idealBackgroundSize => new Vector2(curWidth + 1, label.renderedHeight + paddingY * 2);
+    Vector2 idealBackgroundSize => new Vector2(curWidth + paddingX * 2, label.renderedHeight + paddingY * 2);
 
     public SharedAnimCurve resetMovement;
     const float resetPosDuration = 0.5f;
