@@ -26,7 +26,7 @@ public class CameraRig : MonoBehaviour, ISaveable
     [System.NonSerialized]
     public float rotDuration = 0.5f;
     [System.NonSerialized]
-    public float focusDuration = 0.75f;
+    public float focusDuration = moveDuration;
     public Camera mainCam;
     public ThoughtDisplay thoughtDisplay;
     Transform audioLoc;
@@ -210,7 +210,7 @@ public class CameraRig : MonoBehaviour, ISaveable
         focusDuration = moveDuration;
     }
 
-    Tween MoveToPos(Transform target, Vector3 pos, float duration = 0.75f)
+    Tween MoveToPos(Transform target, Vector3 pos, float duration = moveDuration)
     {
         Vector3 startPos = target.position;
         moveTween.Set((float value) =>
@@ -251,7 +251,7 @@ public class CameraRig : MonoBehaviour, ISaveable
 
 
     }
-    void RotCameraToQuat(Quaternion rot, float duration = 0.75f)
+    void RotCameraToQuat(Quaternion rot, float duration = moveDuration)
     {
         rotDuration = duration;
         var startRot = mainCam.transform.rotation;
