@@ -126,8 +126,7 @@ public class Character : MonoBehaviour, ISaveable
 
     public void MoveTo(Location newLocation)
     {
-        // Holds the old position and is used below to work out the direction of travel.
-        Vector3 dir = transform.position;
+        Vector3 oldPosition = transform.position;
         Vector3 newPos = newLocation.transform.position;
         // Moving to the spot it already occupies does nothing: no event is raised and nothing saved.
         if (newPos == transform.position) { return; }
@@ -150,11 +149,11 @@ public class Character : MonoBehaviour, ISaveable
 
         // Each dialogue is placed followDist units from the new location, along the travel
         // direction or its reverse, whichever side the random offset lies on.
-        if (dir != newLocation.transform.position) {
+        if (oldPosition != newLocation.transform.position) {
             foreach (Dialogue dialogue in dialogues) {
                 Vector2 dialogueVec = UnityEngine.Random.insideUnitCircle;
                 Vector3 dialogueOffset = new Vector3(dialogueVec.x, 0, -Mathf.Abs(dialogueVec.y));
-                Vector3 dialogueDir = Vector3.Normalize(newLocation.transform.position - dir);
+                Vector3 dialogueDir = Vector3.Normalize(newLocation.transform.position - oldPosition);
                 float dot = Vector3.Dot(dialogueOffset, dialogueDir);
                 if (dot < 0) {
                     dialogueDir = -dialogueDir;

@@ -29,16 +29,16 @@ public static class DataListExtensions
     /// <summary>
     /// Returns the first index whose name matches, or -1 if none does.
     /// </summary>
-    public static int IndexOfData<T>(this List<T> ingredientDataList, T dataToCompare) where T : Object
+    public static int IndexOfData<T>(this List<T> dataList, T dataToCompare) where T : Object
     {
-        for (int i = 0; i < ingredientDataList.Count; i++)
+        for (int i = 0; i < dataList.Count; i++)
         {
-            if (ingredientDataList[i] == null)
+            if (dataList[i] == null)
             {
                 continue;
             }
 
-            if (dataToCompare.name == ingredientDataList[i].name)
+            if (dataToCompare.name == dataList[i].name)
             {
                 return i;
             }

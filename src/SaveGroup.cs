@@ -61,9 +61,9 @@ public class SaveGroup : MonoBehaviour
     }
     public void ClearSaveData()
     {
-        foreach (ISaveable saveableComponent1 in saveableComponents)
+        foreach (ISaveable saveableComponent in saveableComponents)
         {
-            FileInfo info = new(saveableComponent1.path);
+            FileInfo info = new(saveableComponent.path);
             if (!info.Exists)
             {
                 continue;
@@ -96,9 +96,9 @@ public class SaveGroup : MonoBehaviour
     /// </summary>
     void Load()
     {
-        foreach (ISaveable saveableComponent1 in saveableComponents)
+        foreach (ISaveable saveableComponent in saveableComponents)
         {
-            saveableComponent1.Preload();
+            saveableComponent.Preload();
         }
 
         foreach (ISaveable saveableComponent in saveableComponents)
