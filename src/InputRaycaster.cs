@@ -69,7 +69,7 @@ public class InputRaycaster : MonoBehaviour
     private void PointerUpdated(InputAction.CallbackContext context)
     {
         // Every handler returns early without a main camera, since all raycasts depend on it.
-        if (MainCamera.current == false) { return; }
+        if (!MainCamera.current) { return; }
 
         Vector2 currentPos = context.ReadValue<Vector2>();
         delta = currentPos - lastPointerPos;
@@ -146,7 +146,7 @@ public class InputRaycaster : MonoBehaviour
 
     private void PointerPressedDown(InputAction.CallbackContext context)
     {
-        if (MainCamera.current == false) { return; }
+        if (!MainCamera.current) { return; }
 
         pointerDownTarget = null;
 
@@ -162,7 +162,7 @@ public class InputRaycaster : MonoBehaviour
 
     private void PointerPressedUp(InputAction.CallbackContext context)
     {
-        if (MainCamera.current == false) { return; }
+        if (!MainCamera.current) { return; }
 
         IPointerUp pointerUpTarget = null;
         PointerData data = CastRayAt(input.pointer.point.ReadValue<Vector2>(), ref pointerUpTarget, mask);
@@ -193,7 +193,7 @@ public class InputRaycaster : MonoBehaviour
 
     private void PointerTapped(InputAction.CallbackContext context)
     {
-        if (MainCamera.current == false) { return; }
+        if (!MainCamera.current) { return; }
         
         tappedTarget = null;
 
@@ -205,7 +205,7 @@ public class InputRaycaster : MonoBehaviour
 
     private void Scrolled(InputAction.CallbackContext context)
     {
-        if (MainCamera.current == false) { return; }
+        if (!MainCamera.current) { return; }
         
         // Each scroll event re-targets whatever is under the pointer, and every hit restarts the
         // finish timer.

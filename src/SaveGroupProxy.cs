@@ -100,7 +100,7 @@ public class SaveGroupProxy : MonoBehaviour
         // forces it.
         if (!File.Exists(savePath))
         {
-            if (activeByDefault | evenIfNotActiveByDefault)
+            if (activeByDefault || evenIfNotActiveByDefault)
             {
                 loading = true;
                 StreamIn(alsoSave: alsoSave);
@@ -111,7 +111,7 @@ public class SaveGroupProxy : MonoBehaviour
         byte[] bytes = File.ReadAllBytes(savePath);
         SaveData data = JsonUtility.FromJson<SaveData>(Encoding.ASCII.GetString(bytes));
         // A saved inactive state is overridden by alwaysLoad or by the caller forcing the load.
-        if ((data.active || alwaysLoad) | evenIfNotActiveByDefault)
+        if (data.active || alwaysLoad || evenIfNotActiveByDefault)
         {
             loading = true;
             StreamIn(alsoSave);
