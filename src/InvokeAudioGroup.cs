@@ -12,12 +12,10 @@ public class InvokeAudioGroup : MonoBehaviour
     /// </summary>
     public void Invoke()
     {
-        if (handle.IsValid())
+        if (!handle.IsValid())
         {
-            handle.Completed += OnFinishedLoading;
-            return;
+            handle = Addressables.LoadAssetAsync<GameObject>(reference);
         }
-        handle = Addressables.LoadAssetAsync<GameObject>(reference);
         handle.Completed += OnFinishedLoading;
     }
     private void OnFinishedLoading(AsyncOperationHandle<GameObject> handle)
