@@ -143,8 +143,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         {
             add
             {
-                operation.completed.Add(value);
                 if (operation.done) value(this);
+                else operation.completed.Add(value);
             }
             remove => operation.completed.Remove(value);
         }
